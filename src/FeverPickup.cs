@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class FeverPickup : MonoBehaviour
+{
+    
+    public Color[] feverColors;
+
+    public Renderer rend;
+
+}
