@@ -213,6 +213,7 @@ public class GameManager : MonoBehaviour
     void SyncAllData()
     {
         lastSync = Time.time;
+        localDB.SyncAppConfig();
     }
 
     void InitLocalDB()
@@ -1742,7 +1743,7 @@ public class GameManager : MonoBehaviour
             int minPosInGoal = 0;
             for (int i = computerCars.Count - 1; i > -1; i--)
             {
-                if (computerCars[i].state == PlayerCar.State.Racing)
+                if (computerCars[i].state == DuckState.alive)
                 {
                     minPosInGoal = Mathf.Max(computerCars[i].roadIndex, minPosInGoal);
                 }
@@ -1791,7 +1792,7 @@ public class GameManager : MonoBehaviour
             if (playerCar.currentTile.sequenceType == SequenceType.left270 ||
                 playerCar.currentTile.sequenceType == SequenceType.right270 ||
                 playerCar.currentTile.sequenceType == SequenceType.left180 ||
-                playerCar.currentTile.sequenceType == SequenceType.left270)
+                playerCar.currentTile.sequenceType == SequenceType.right180)
             {
                 if (!tipAvailable && TipManager.instance.Show(TipType.fever))
                 {
@@ -2105,7 +2106,7 @@ public class GameManager : MonoBehaviour
         // never ends the race itself.
         if (car.isComputerCar)
         {
-            if (car.state == PlayerCar.State.Racing)
+            if (car.state == DuckState.alive)
                 placeInGoal++;
             return false;
         }
@@ -2254,6 +2255,7 @@ public class GameManager : MonoBehaviour
             CameraScript.instance.mainCamera.GetComponent<Camera>().backgroundColor = startColor.EaseOutCubic(endColor, elapsedTime, duration);
             yield return new WaitForEndOfFrame();
         }
+        FadedToBlack();
 
     }
 
@@ -2308,7 +2310,7 @@ public class GameManager : MonoBehaviour
         // out of the ordering.
         for (int i = computerCars.Count - 1; i > -1; i--)
         {
-            if (computerCars[i].state == PlayerCar.State.Racing)
+            if (computerCars[i].state == DuckState.alive)
             {
 
                 unsortedCars.Add(computerCars[i]);
@@ -2322,7 +2324,7 @@ public class GameManager : MonoBehaviour
                 computerCars[i].isFirst = false;
             }
         }
-        if (playerCar.state == PlayerCar.State.Racing)
+        if (playerCar.state == DuckState.alive)
             unsortedCars.Add(playerCar);
         else
         {

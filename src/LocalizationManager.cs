@@ -32,6 +32,11 @@ public class LocalizationManager : MonoBehaviour {
                 case SystemLanguage.Chinese:
                     language = "zh"; break;
             }
+			// A language chosen with RestartAppWithLanguage wins over the system language.
+			if(PlayerPrefs.GetString("language_test","")!="")
+			{
+				language = PlayerPrefs.GetString("language_test");
+			}
 		}
 	}
 

@@ -1500,7 +1500,7 @@ public class PlayerCar : MonoBehaviour
             StartFever ();
             Destroy(other.gameObject);
             TriggerFeverPickupParticle(other.gameObject.transform.position);
-            if (SettingsButton.vibrateState == VibrateState.vibrateOn)
+            if (SettingsButton.vibrateState == VibrateState.on)
             {
                 TapticManager.Impact(ImpactFeedback.Heavy);
             }
@@ -1644,7 +1644,7 @@ public class PlayerCar : MonoBehaviour
                         StartCoroutine("AnimateHitColor");
                     }
 
-                    if (SettingsButton.vibrateState == VibrateState.vibrateOn)
+                    if (SettingsButton.vibrateState == VibrateState.on)
                     {
                         if (relativeSpeed > 2)
                         {
@@ -1868,7 +1868,7 @@ public class PlayerCar : MonoBehaviour
     IEnumerator CountDownFever_CR()
     {
         float totalTime = 2.5f;
-        if (SettingsButton.vibrateState == VibrateState.vibrateOn)
+        if (SettingsButton.vibrateState == VibrateState.on)
         {
             TapticManager.Impact(ImpactFeedback.Heavy);
         }
@@ -1947,7 +1947,7 @@ public class PlayerCar : MonoBehaviour
 
         CameraScript.instance.shakeCamera (transform.forward);
         RenderSettings.ambientIntensity = 3.2f;
-        if (SettingsButton.vibrateState == VibrateState.vibrateOn) {
+        if (SettingsButton.vibrateState == VibrateState.on) {
             TapticManager.Impact (ImpactFeedback.Heavy);
         }
         feverTrail.Clear ();
@@ -2397,7 +2397,7 @@ public class PlayerCar : MonoBehaviour
                         ParticleSystem.EmissionModule feverEm = feverStars.emission;
                         feverEm.rateOverTime = 10;
                     } else {
-                        if (SettingsButton.vibrateState == VibrateState.vibrateOn) {
+                        if (SettingsButton.vibrateState == VibrateState.on) {
                             if (Time.time > lastHaptic + 0.07f) {
                                 TapticManager.Impact (ImpactFeedback.Light);
                                 lastHaptic = Time.time;

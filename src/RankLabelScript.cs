@@ -99,7 +99,7 @@ public class RankLabelScript : MonoBehaviour
         sizeDelta = GameManager.instance.canvasTransform.sizeDelta;
         // Viewport coordinates run 0..1, and subtracting the canvas pivot centres them; with pivot
         // 0.5 and width 1080, viewport x 0.75 gives (0.25 * 1080) = 270 units right of centre.
-        currentPos = Camera.main.WorldToViewportPoint(target.position) - GameManager.instance.canvasTransform.pivot;
+        currentPos = (Vector2)Camera.main.WorldToViewportPoint(target.position) - GameManager.instance.canvasTransform.pivot;
         currentPos.x *= GameManager.instance.canvasTransform.sizeDelta.x;
         currentPos.y *= GameManager.instance.canvasTransform.sizeDelta.y;
 

@@ -51,7 +51,7 @@ public class RewardLabelScript : MonoBehaviour
         {
             // Margin that keeps the text at least 30 units inside every canvas edge.
             var r = 30f;
-            currentPos = Camera.main.WorldToViewportPoint(target.position) - GameManager.instance.canvasTransform.pivot;
+            currentPos = (Vector2)Camera.main.WorldToViewportPoint(target.position) - GameManager.instance.canvasTransform.pivot;
             currentPos.x *= GameManager.instance.canvasTransform.sizeDelta.x;
             currentPos.y *= GameManager.instance.canvasTransform.sizeDelta.y;
             currentPos.x = Mathf.Max(r - 0.5f * sizeDelta.x, Mathf.Min(0.5f * sizeDelta.x - r, currentPos.x));

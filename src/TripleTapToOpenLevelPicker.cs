@@ -11,7 +11,15 @@ public class TripleTapToOpenLevelPicker : MonoBehaviour {
     int tapCount = 0;
 	// Use this for initialization
 	void Start () {
-		
+		EventTrigger trigger = GetComponent<EventTrigger>();
+		EventTrigger.Entry down = new EventTrigger.Entry();
+		down.eventID = EventTriggerType.PointerDown;
+		down.callback.AddListener((data) => { OnPointerDownDelegate((PointerEventData)data); });
+		trigger.triggers.Add(down);
+		EventTrigger.Entry up = new EventTrigger.Entry();
+		up.eventID = EventTriggerType.PointerUp;
+		up.callback.AddListener((data) => { OnPointerUpDelegate((PointerEventData)data); });
+		trigger.triggers.Add(up);
 	}
     
 

@@ -1,0 +1,7 @@
+public enum DuckState
+{
+    alive,
+    isHit,
+    dead,
+    passed
+}

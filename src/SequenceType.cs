@@ -1,0 +1,21 @@
+public enum SequenceType
+{
+    none,
+    left270,
+    right270,
+    left180,
+    right180,
+    fever,
+    feverRight,
+    feverLeft,
+    bridge,
+    bigOmega,
+    leftSpiral,
+    longSlope,
+    goalFinish,
+    smallJump,
+    holeJump,
+    rightNarrow,
+    leftNarrow,
+    narrowS
+}

@@ -1,0 +1,6 @@
+public enum SoundState
+{
+    on,
+    musicOff,
+    off
+}

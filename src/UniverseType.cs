@@ -1,0 +1,7 @@
+public enum UniverseType
+{
+    beach,
+    forest,
+    desert,
+    meadow
+}

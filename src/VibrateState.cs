@@ -1,0 +1,5 @@
+public enum VibrateState
+{
+    on,
+    off
+}
