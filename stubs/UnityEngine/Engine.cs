@@ -135,6 +135,15 @@ namespace UnityEngine
             timeScale = 1;
             frameCount = 0;
             mousePosition = Vector3.zero;
+            Audio.AudioMixerSnapshot.current = null;
+            QualitySettings.level = 0;
+            RenderSettings.fog = true;
+            Facebook.Unity.FB.events.Clear();
+            TapticPlugin.TapticManager.impacts.Clear();
+            YumiMediationSDK.Api.YumiRewardVideoAd.Instance = new YumiMediationSDK.Api.YumiRewardVideoAd();
+            YumiMediationSDK.Api.YumiInterstitialAd.shown = 0;
+            YumiMediationSDK.Api.YumiBannerView.last = null;
+            Device.NotificationCenter.CancelAll();
         }
 
         /// <summary>Closes the app: OnApplicationQuit on every object, PlayerPrefs saved.</summary>
@@ -189,6 +198,7 @@ namespace UnityEngine
             if (!mb.awake)
             {
                 mb.awake = true;
+                Deserialize(mb);
                 Call(mb, "Awake", null);
             }
             if (mb.enabled && mb.alive && mb.gameObject.activeInHierarchy) Call(mb, "OnEnable", null);
@@ -241,6 +251,23 @@ namespace UnityEngine
             Component comp = o as Component;
             if (comp != null && !(comp is Transform)) comp.gameObject.components.Remove(comp);
             o.destroyed = true;
+        }
+
+        /// <summary>
+        /// As Unity's loader does, serialized fields (public or [SerializeField]) left null read as an
+        /// empty string, list or array.
+        /// </summary>
+        static void Deserialize(MonoBehaviour mb)
+        {
+            foreach (FieldInfo f in Cloner.AllFields(mb.GetType()))
+            {
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.IsInitOnly || f.GetValue(mb) != null) continue;
+                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                Type t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(mb, "");
+                else if (t.IsArray) f.SetValue(mb, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(mb, Activator.CreateInstance(t));
+            }
         }
 
         static void RunStarts()
