@@ -130,6 +130,7 @@ public static class Scenes
 
         // The player's duck
         GameObject player = Obj("PlayerDuck", world.transform);
+        player.layer = LayerMask.NameToLayer("Car");
         gm.playerCar = BuildDuck(player);
 
         // Canvas
