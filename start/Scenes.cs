@@ -160,6 +160,9 @@ public static class Scenes
         gm.scoreLabel = Ui<Text>("ScoreLabel", ui);
         gm.bestScoreLabel = Ui<Text>("BestScoreLabel", ui);
         gm.instructionLabel = Ui<Text>("InstructionLabel", Obj("Instruction", ui).transform);
+        LocalizedText instruction = gm.instructionLabel.gameObject.AddComponent<LocalizedText>();
+        instruction.key = "TAP TO RESTART";
+        instruction.defaultEnglish = "TAP TO RESTART";
         gm.introObject = Obj("Intro", ui, false);
         gm.introTitle = Ui<Text>("IntroTitle", gm.introObject.transform);
         gm.introText = Ui<Text>("IntroText", gm.introObject.transform);

@@ -86,7 +86,8 @@ public class RaceTests : GameTest
         Assert.Equal(0.51f, PlayerPrefs.GetFloat("successRatio", 0), 3);
         Assert.Equal("2ND PLACE", game.scoreLabel.text);
         Assert.True(game.instructionLabel.transform.parent.gameObject.activeSelf);
-        Press();
+        Engine.PointerDown(MouseManager.instance.gameObject);
+        Engine.RunFrames(2);
         Assert.Equal(GameManager.GameState.prepareLevel, game.state);
     }
 

@@ -48,6 +48,16 @@ namespace UnityEngine
         public static Object Instantiate(Object original) { return Cloner.Clone(original); }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original); }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (GameObject go in Engine.gameObjects)
+            {
+                T found = go.activeInHierarchy ? go.GetComponent<T>() : null;
+                if (found != null) return found;
+            }
+            return null;
+        }
     }
 
     public class GameObject : Object
