@@ -38,7 +38,7 @@ public class ServerTests : GameTest
         Assert.Equal("en", LocalizationManager.instance.language);
         Engine.Reset();
         StartGame();
-        RunUntil(() => Synced("localization"));
+        RunUntil(() => game.localDB.GetVersion("localization") == "2020-03-02 09:30:00");
 
         Assert.Equal("fr", LocalizationManager.instance.language);
         Assert.Equal("FIÈVRE !", LocalizationManager.GetLocalizedValue("Fever", "FEVER!"));
