@@ -12,6 +12,7 @@ public class RaceTests : GameTest
         PlayerCar duck = game.playerCar;
         duck.rigidbody.velocity = (rival.transform.position - duck.transform.position).normalized * 2;
         Engine.SendMessage(rival.gameObject, "OnCollisionEnter", new Collision { gameObject = duck.gameObject, relativeVelocity = Vector3.right * 3 });
+        duck.rigidbody.velocity = Vector3.zero;
     }
 
     [Fact]
@@ -49,6 +50,25 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void BossTakesThreeHitsFromBehind()
+    {
+        PlayerPrefs.SetInt("level", 10);
+        StartGame();
+        Press();
+        Release();
+        PlayerCar boss = game.computerCars.Single();
+        for (int hit = 0; hit < 3; hit++)
+        {
+            RamRival(boss);
+            Engine.RunFrames(30);
+        }
+
+        Assert.Equal(30f, game.playerData.score, 3);
+        Assert.Equal(DuckState.dead, boss.state);
+        Assert.Equal("Awesome!\n+15", game.rewardContainer.gameObject.GetComponentsInChildren<RewardLabelScript>().Last().label.text);
+    }
+
+    [Fact]
     public void WinningSavesTheResultAndTheHoleMovesOnToTheNextLevel()
     {
         StartRaceInFront();
@@ -77,8 +97,11 @@ public class RaceTests : GameTest
     {
         StartGame();
         RunUntil(() => game.localDB.GetLocalizationForKey("GoalPlace2", "en") != null);
-        Press();
-        Release();
+        Engine.SetKey("space", true);
+        Engine.RunFrames(3);
+        Assert.Equal(GameManager.GameState.running, game.state);
+        Engine.SetKey("space", false);
+        Engine.RunFrames(3);
 
         Assert.False(game.EnterGoal(game.computerCars.Last()));
         Assert.False(game.EnterGoal(game.playerCar));

@@ -169,24 +169,10 @@ namespace UnityEngine
             foreach (IPointerUpHandler h in target.components.OfType<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData());
         }
 
-        public static void PointerEnter(GameObject target)
-        {
-            foreach (IPointerEnterHandler h in target.components.OfType<IPointerEnterHandler>()) h.OnPointerEnter(new PointerEventData());
-        }
-
         /// <summary>Calls a message (OnTriggerEnter, OnApplicationFocus ...) on each script of the object.</summary>
         public static void SendMessage(GameObject target, string message, object value = null)
         {
             foreach (MonoBehaviour mb in target.components.OfType<MonoBehaviour>().ToList()) Call(mb, message, value);
-        }
-
-        /// <summary>A message to every script in the scene, as the app gets or loses focus.</summary>
-        public static void Broadcast(string message, object value)
-        {
-            foreach (MonoBehaviour mb in behaviours.ToList())
-            {
-                if (mb.alive && mb.awake) Call(mb, message, value);
-            }
         }
 
         internal static void LoadScene(string name) { pendingScene = name; }

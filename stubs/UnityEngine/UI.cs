@@ -116,10 +116,7 @@ namespace UnityEngine.UI
         public Events.UnityEvent onClick = new Events.UnityEvent();
     }
 
-    public class Toggle : Selectable
-    {
-        public bool isOn;
-    }
+    public class Toggle : Selectable { }
 
     public class Slider : Selectable
     {
