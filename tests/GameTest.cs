@@ -63,6 +63,25 @@ public abstract class GameTest : IDisposable
         game.UpdateRanks();
     }
 
+    /// <summary>A race with thrust off where a rival is first into the goal.</summary>
+    protected static void LoseTheRace()
+    {
+        Press();
+        Release();
+        game.EnterGoal(game.computerCars[0]);
+        game.EnterGoal(game.playerCar);
+    }
+
+    /// <summary>A race with thrust off, the slowdown tip seen before, the duck last on road at a tile.</summary>
+    protected void RaceFromTile(int respawnIndex)
+    {
+        PlayerPrefs.SetString("shown", "1");
+        StartGame();
+        Press();
+        Release();
+        game.playerCar.respawnIndex = respawnIndex;
+    }
+
     /// <summary>Runs frames until the condition holds, giving the server time to answer.</summary>
     protected static void RunUntil(Func<bool> condition, float seconds = 10)
     {

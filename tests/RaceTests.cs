@@ -117,11 +117,7 @@ public class RaceTests : GameTest
     [Fact]
     public void CrashOffersARevivePlayedByTheRewardedVideo()
     {
-        PlayerPrefs.SetString("shown", "1");
-        StartGame();
-        Press();
-        Release();
-        game.playerCar.respawnIndex = 15;
+        RaceFromTile(15);
 
         game.CarDidCrash();
         Assert.Equal(GameManager.GameState.waitRespawn, game.state);
@@ -139,11 +135,7 @@ public class RaceTests : GameTest
     [Fact]
     public void DecliningTheReviveEndsInGameOver()
     {
-        PlayerPrefs.SetString("shown", "1");
-        StartGame();
-        Press();
-        Release();
-        game.playerCar.respawnIndex = 15;
+        RaceFromTile(15);
         game.CarDidCrash();
 
         game.reviveObject.GetComponentsInChildren<UnityEngine.UI.Button>()[1].onClick.Invoke();

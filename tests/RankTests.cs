@@ -49,11 +49,7 @@ public class RankTests : GameTest
     {
         PlayerPrefs.SetInt("RankLevel", 3);
         StartGame();
-        Press();
-        Release();
-        RankLevelScript.instance.Hide();
-        game.EnterGoal(game.computerCars[0]);
-        game.EnterGoal(game.playerCar);
+        LoseTheRace();
         Press();
 
         Assert.True(RankLevelScript.instance.hideGroup.activeSelf);

@@ -49,11 +49,7 @@ public class RuleTests : GameTest
     [InlineData(31, 30, true)]
     public void ReviveIsOfferedOnlyWhenTheDuckCanStillCatchTheLeader(int respawnIndex, int leaderIndex, bool offered)
     {
-        PlayerPrefs.SetString("shown", "1");
-        StartGame();
-        Press();
-        Release();
-        game.playerCar.respawnIndex = respawnIndex;
+        RaceFromTile(respawnIndex);
         game.computerCars.Last().roadIndex = leaderIndex;
         game.CarDidCrash();
 
@@ -63,11 +59,7 @@ public class RuleTests : GameTest
     [Fact]
     public void NoSecondReviveInTheSameLevel()
     {
-        PlayerPrefs.SetString("shown", "1");
-        StartGame();
-        Press();
-        Release();
-        game.playerCar.respawnIndex = 15;
+        RaceFromTile(15);
         game.CarDidCrash();
         game.RespawnTapped();
         Engine.RunFrames(3);

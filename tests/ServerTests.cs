@@ -22,10 +22,7 @@ public class ServerTests : GameTest
         Assert.Equal("Good!", LocalizationManager.GetLocalizedValue("Good", "Good!"));
         Assert.Equal("!Good!", LocalizationManager.GetLocalizedValue("Good"));
         Assert.Null(game.localDB.GetLocalizationForKey("Fever", "fr"));
-        Press();
-        Release();
-        game.EnterGoal(game.computerCars[0]);
-        game.EnterGoal(game.playerCar);
+        LoseTheRace();
         Engine.RunFrames(1);
         Assert.Equal("ZUM NEUSTART TIPPEN", game.instructionLabel.text);
     }

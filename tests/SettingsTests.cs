@@ -75,10 +75,7 @@ public class SettingsTests : GameTest
         Assert.False(YumiBannerView.last.visible);
         Assert.False(settings.noAdsButton.gameObject.activeSelf);
         Engine.RunSeconds(31);
-        Press();
-        Release();
-        game.EnterGoal(game.computerCars[0]);
-        game.EnterGoal(game.playerCar);
+        LoseTheRace();
         Press();
         Assert.Equal(0, YumiInterstitialAd.shown);
     }

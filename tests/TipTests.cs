@@ -62,10 +62,7 @@ public class TipTests : GameTest
     {
         PlayerPrefs.SetInt("level", 10);
         StartGame();
-        Press();
-        Release();
-        game.EnterGoal(game.computerCars[0]);
-        game.EnterGoal(game.playerCar);
+        LoseTheRace();
         Engine.RunSeconds(1);
         Assert.Equal("HIT THE BOSS 3 TIMES TO WIN", tips.label.text);
         Assert.False(game.instructionLabel.transform.parent.gameObject.activeSelf);
