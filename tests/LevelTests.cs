@@ -23,6 +23,21 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void EveryHandBuiltLevelEndsInItsGoal()
+    {
+        StartGame();
+        foreach (int level in new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 11, 12, 13, 14, 16, 17, 18, 19 })
+        {
+            game.playerData.level = level;
+            game.RestartGame();
+            Engine.RunFrames(10);
+            Assert.Equal(RoadType.fi1, game.road.roadList[game.road.goalIndex - 1].roadType);
+            Assert.Equal(SequenceType.goalFinish, game.road.lastTile.sequenceType);
+        }
+        Assert.Empty(Engine.errors);
+    }
+
+    [Fact]
     public void GeneratedLevelIsTheSameRoadForTheSameSeed()
     {
         PlayerPrefs.SetInt("level", 23);
