@@ -19,7 +19,7 @@ public class CameraScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts the rig behind the duck; a falling start looks from higher up as the duck drops in.
+    /// Puts the rig behind the duck and follows it from then on, also while it falls in.
     /// </summary>
     public void Reset(bool startsFalling)
     {
@@ -27,22 +27,22 @@ public class CameraScript : MonoBehaviour
         StopCoroutine("Shake");
         shake = Vector3.zero;
         following = true;
-        Follow(startsFalling ? 1.5f : 0f);
+        Follow();
     }
 
     void LateUpdate()
     {
         if (following)
         {
-            Follow(0f);
+            Follow();
         }
     }
 
-    void Follow(float extraHeight)
+    void Follow()
     {
         Transform duck = GameManager.instance.playerCar.transform;
         Quaternion heading = Quaternion.Euler(0, duck.eulerAngles.y, 0);
-        transform.position = duck.position + heading * offset + Vector3.up * extraHeight + shake;
+        transform.position = duck.position + heading * offset + shake;
         transform.rotation = heading * Quaternion.Euler(35, 0, 0);
     }
 
