@@ -59,8 +59,8 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
+        const float fieldOfView = 60;
         public Color backgroundColor;
-        public float fieldOfView = 60;
 
         /// <summary>The first enabled camera tagged MainCamera.</summary>
         public static Camera main

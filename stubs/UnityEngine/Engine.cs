@@ -42,7 +42,6 @@ namespace UnityEngine
         public const float fixedDeltaTime = 0.02f;
         /// <summary>Real seconds one frame takes.</summary>
         public static float frameTime = 1f / 60f;
-        public static int frameCount;
         public static int screenWidth = 1080;
         public static Vector3 mousePosition;
         public static SystemLanguage systemLanguage = SystemLanguage.English;
@@ -79,7 +78,6 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            frameCount++;
             float delta = frameTime * timeScale;
             time += delta;
             unscaledTime += frameTime;
@@ -133,7 +131,6 @@ namespace UnityEngine
             pendingScene = null;
             time = unscaledTime = fixedAccumulator = 0;
             timeScale = 1;
-            frameCount = 0;
             mousePosition = Vector3.zero;
             Audio.AudioMixerSnapshot.current = null;
             QualitySettings.level = 0;

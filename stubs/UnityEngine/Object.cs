@@ -226,8 +226,6 @@ namespace UnityEngine
 
         public int childCount { get { return children.Count; } }
 
-        public Transform GetChild(int index) { return children[index]; }
-
         public void SetParent(Transform newParent)
         {
             Vector3 p = position;
@@ -255,10 +253,9 @@ namespace UnityEngine
         }
 
         public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; } }
-        public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; } }
         public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; } }
 
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get { return parentValue == null ? localScaleValue : Vector3.Scale(parentValue.lossyScale, localScaleValue); }
         }
@@ -301,7 +298,7 @@ namespace UnityEngine
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
 
-        public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+        internal Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
