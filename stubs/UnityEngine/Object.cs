@@ -406,8 +406,7 @@ namespace UnityEngine
         public static Object Clone(Object original)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original is Component ? ((Component)original).gameObject : original as GameObject;
-            if (source == null) return CloneAsset(original);
+            GameObject source = original is Component ? ((Component)original).gameObject : (GameObject)original;
 
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy = CopyObjects(source.transform, null, map);
@@ -421,14 +420,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours) Engine.Register(mb);
             if (copy.activeInHierarchy) Engine.HierarchyActivationChanged(copy.transform, true);
             return map[original];
-        }
-
-        static Object CloneAsset(Object original)
-        {
-            Object copy = (Object)Activator.CreateInstance(original.GetType());
-            foreach (FieldInfo f in AllFields(original.GetType())) f.SetValue(copy, f.GetValue(original));
-            copy.name = original.name + "(Clone)";
-            return copy;
         }
 
         static GameObject CopyObjects(Transform source, Transform parent, Dictionary<Object, Object> map)
