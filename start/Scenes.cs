@@ -47,8 +47,8 @@ public static class Scenes
     static T Ui<T>(string name, Transform parent) where T : Component, new()
     {
         GameObject go = Obj(name, parent);
-        go.AddComponent<RectTransform>();
-        return go.AddComponent<T>();
+        RectTransform rect = go.AddComponent<RectTransform>();
+        return rect as T ?? go.AddComponent<T>();
     }
 
     static Sprite[] Sprites(string name, int count)
