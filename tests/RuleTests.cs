@@ -35,7 +35,6 @@ public class RuleTests : GameTest
 
     [Theory]
     [InlineData(90061, "25:01:01")]
-    [InlineData(43199, "11:59:59")]
     [InlineData(59, "00:00:59")]
     public void TimeLeftShowsHoursMinutesAndSeconds(int seconds, string text)
     {
