@@ -15,11 +15,11 @@ public class LevelPicker : MonoBehaviour
         Debug.Log("LevelPicker Start");
         int startLevel = PlayerPrefs.GetInt("level", 1);
         int bestLevel = PlayerPrefs.GetInt("bestLevel", startLevel);
-        slider.value = startLevel;    
         slider.minValue = 1;     
         // The range always reaches at least 30, or the best level if that is higher: bestLevel 42
         // gives 1 to 42.
         slider.maxValue = Mathf.Max(30, bestLevel);    
+        slider.value = startLevel;    
         label.text = "Level " + startLevel;
         successRatio = PlayerPrefs.GetFloat("successRatio", 0.6f);
         UpdateTexts();

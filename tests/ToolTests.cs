@@ -14,10 +14,17 @@ public class ToolTests : GameTest
         Engine.RunFrames(2);
     }
 
+    static void Click(string button)
+    {
+        Object.FindObjectOfType<LevelPicker>().gameObject.GetComponentsInChildren<Button>().Single(b => b.name == button).onClick.Invoke();
+        Engine.RunFrames(10);
+    }
+
     [Fact]
     public void ThreeQuickTapsOpenTheLevelPickerWhichSetsTheLevelAndPlays()
     {
-        PlayerPrefs.SetInt("level", 4);
+        PlayerPrefs.SetInt("level", 37);
+        PlayerPrefs.SetInt("bestLevel", 41);
         PlayerPrefs.SetInt("RankLevel", 3);
         StartGame();
         GameObject corner = game.levelObject.GetComponentsInChildren<TripleTapToOpenLevelPicker>()[0].gameObject;
@@ -29,7 +36,8 @@ public class ToolTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("is_duckrace_admin"));
         Assert.True(GameManager.instance == null);
         LevelPicker picker = Object.FindObjectOfType<LevelPicker>();
-        Assert.Equal("Level 4", picker.label.text);
+        Assert.Equal("Level 37", picker.label.text);
+        Assert.Equal(37, PlayerPrefs.GetInt("level"));
         Assert.StartsWith("Success Ratio: 60.0%", picker.versionLabel.text);
         picker.slider.value = 7;
         Assert.Equal(7, PlayerPrefs.GetInt("level"));
@@ -38,8 +46,7 @@ public class ToolTests : GameTest
         Assert.Equal(0, PlayerPrefs.GetInt("RankLevel"));
 
         picker.slider.value = 12;
-        picker.PlayButtonTapped();
-        Engine.RunFrames(10);
+        Click("PlayButton");
         Assert.Equal(12, game.playerData.level);
         Assert.Equal(GameManager.GameState.touchToStart, game.state);
     }
@@ -49,8 +56,7 @@ public class ToolTests : GameTest
     {
         Scenes.Load("Loader");
         Engine.RunFrames(1);
-        Object.FindObjectOfType<LevelPicker>().VideoButtonTapped();
-        Engine.RunFrames(10);
+        Click("VideoButton");
 
         Assert.True(game.recordVideo);
         Assert.Equal(25, game.playerData.level);
@@ -103,7 +109,7 @@ public class ToolTests : GameTest
     }
 
     [Fact]
-    public void SafeZonePadsScreensTallerThanTwoToOne()
+    public void SafeZonePadsScreensTallerThanTwoToOneOnly()
     {
         StartGame();
         RectTransform panel = SafeZone.instance.GetComponent<RectTransform>();
@@ -118,7 +124,7 @@ public class ToolTests : GameTest
         Engine.RunFrames(1);
         Assert.Equal(36f, panel.offsetMin.y);
         Assert.Equal(0f, panel.offsetMin.x);
-        panel.rect = new Rect(0, 0, 1080, 1860);
+        panel.rect = new Rect(0, 0, 1440, 2880);
         Engine.RunFrames(1);
         Assert.Equal(0f, panel.offsetMin.y);
     }
