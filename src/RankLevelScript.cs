@@ -244,6 +244,8 @@ public class RankLevelScript : MonoBehaviour
             rankingProgress.fillAmount = RSLerp.EaseOutCubic(startProgress, endProgress, elapsedTime, duration);
             yield return new WaitForEndOfFrame();
         }
+
+        rankingProgress.fillAmount = endProgress;
     }
 
     IEnumerator Scale()
