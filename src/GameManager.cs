@@ -1566,8 +1566,6 @@ public class GameManager : MonoBehaviour
 
 
             respawnCount++;
-
-            AnalyticsManager.instance.WatchedRewardedVideo();
         }
         else
         {

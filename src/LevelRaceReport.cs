@@ -14,7 +14,7 @@ public class LevelRaceReport
     public float duration;
     public bool succeeded;
     public int feverNum;
-    Vector3 lastTouchPosition;
+    Vector3 lastTouchPosition = Input.mousePosition;
 
     public LevelRaceReport(int level)
     {

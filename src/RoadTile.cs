@@ -77,7 +77,7 @@ public class RoadTile : MonoBehaviour
         if(arrow135 != null)
         {
             arrow135.SetActive(show == 2);
-            hasArrow = show == 2;
+            hasArrow = show == 2 || (arrow90 != null && show == 1);
         }
         
     }

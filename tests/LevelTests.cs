@@ -18,6 +18,8 @@ public class LevelTests : GameTest
         Assert.True(turn.Where(t => t.sequenceIndex > 3 && t.sequenceIndex < 7).All(t => t.optimalLane == -1));
         Assert.True(road.roadList.Where(t => t.sequenceType == SequenceType.goalFinish).All(t => t.hasFence));
         Assert.True(road.roadList.Where(t => t.sequenceType != SequenceType.goalFinish).All(t => !t.hasFence));
+        Assert.Contains(road.roadList, t => t.arrow90.activeSelf);
+        Assert.All(road.roadList, t => Assert.Equal(t.arrow90.activeSelf || t.arrow135.activeSelf, t.hasArrow));
         Assert.Equal(new[] { 5, 9, 13, 17 }, game.computerCars.Select(c => c.roadIndex));
         Assert.InRange(Vector3.Distance(road.roadList[17].transform.position, game.computerCars[3].transform.position), 0.2f, 0.25f);
     }
