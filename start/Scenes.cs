@@ -269,6 +269,7 @@ public static class Scenes
         cell.avatarImage = Ui<Image>("Avatar", cellPrefab.transform);
         cell.avatarLabel = Ui<Text>("Label", cellPrefab.transform);
         cell.outline = cellPrefab.AddComponent<Outline>();
+        cellPrefab.AddComponent<Button>().onClick.AddListener(cell.AvatarCellTapped);
         avatars.avatarCellPrefab = cell;
 
         AvatarPopup popup = Obj("AvatarPopup", ui).AddComponent<AvatarPopup>();
@@ -321,7 +322,8 @@ public static class Scenes
         rank.scoreLabel = Ui<Text>("ScoreLabel", rank.scoreView.transform);
 
         TipManager tips = Obj("Tips", ui).AddComponent<TipManager>();
-        tips.popup = Obj("Popup", tips.transform, false);
+        tips.popup = Button("Popup", tips.transform, tips.Close).gameObject;
+        tips.popup.SetActive(false);
         tips.label = Ui<Text>("Label", tips.popup.transform);
         tips.illustration = Ui<Image>("Illustration", tips.popup.transform);
         tips.hand = Obj("Hand", tips.popup.transform, false);

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Device;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class SkinTests : GameTest
@@ -21,7 +22,7 @@ public class SkinTests : GameTest
         Assert.Equal(0.4f, rank2.avatarImage.color.a);
         Assert.False(YumiMediationSDK.Api.YumiBannerView.last.visible);
 
-        avatars.GetAvatardata("rank5").cell.AvatarCellTapped();
+        avatars.GetAvatardata("rank5").cell.GetComponent<Button>().onClick.Invoke();
         Assert.Equal("Reach Ranking Level 5 (1/5)", AvatarPopup.instance.description.text);
         avatars.HidePopup();
 
@@ -29,7 +30,7 @@ public class SkinTests : GameTest
         Assert.Equal("UNLOCKED\nKing", AvatarPopup.instance.title.text);
         avatars.HidePopup();
         Engine.RunFrames(1);
-        avatars.GetAvatardata("boss9").cell.AvatarCellTapped();
+        avatars.GetAvatardata("boss9").cell.GetComponent<Button>().onClick.Invoke();
         Assert.Equal("boss9", PlayerPrefs.GetString("selectedSkin"));
         Assert.False(avatars.avatarBG.activeSelf);
         Assert.Equal("king(Clone)", game.playerCar.model.name);

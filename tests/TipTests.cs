@@ -52,7 +52,11 @@ public class TipTests : GameTest
         Release();
         game.CarDidCrash();
         Assert.Equal(GameManager.GameState.forcedPopup, game.state);
-        tips.Close();
+        Engine.RunSeconds(1.1f);
+        Assert.True(tips.popup.activeSelf);
+        Assert.False(tips.restart.activeSelf);
+        tips.popup.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.False(tips.popup.activeSelf);
         Assert.Equal(GameManager.GameState.prepareLevel, game.state);
         Assert.Contains(Facebook.Unity.FB.events, e => e.name == "level_failed");
     }

@@ -314,7 +314,12 @@ namespace UnityEngine
         public Vector2 sizeDelta = new Vector2(100, 100);
         Rect rectValue = new Rect(0, 0, 100, 100);
 
-        public Rect rect { get { return rectValue; } set { rectValue = value; } }
+        /// <summary>Stretched over the area that is set, less the offsets; set stands for the parent's resize.</summary>
+        public Rect rect
+        {
+            get { return new Rect(rectValue.x + offsetMin.x, rectValue.y + offsetMin.y, rectValue.width - offsetMin.x + offsetMax.x, rectValue.height - offsetMin.y + offsetMax.y); }
+            set { rectValue = value; }
+        }
     }
 
     public class YieldInstruction { }
@@ -399,7 +404,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Object.Instantiate: copies a GameObject with its children and components. References that
-    /// point inside the original point inside the copy; assets and outside objects are shared.
+    /// point inside the original point inside the copy, as do a copied button's click listeners;
+    /// assets and outside objects are shared.
     /// </summary>
     static class Cloner
     {
@@ -474,6 +480,7 @@ namespace UnityEngine
                 Object mapped;
                 return map.TryGetValue((Object)value, out mapped) ? mapped : value;
             }
+            if (value is Events.UnityEvent) return ((Events.UnityEvent)value).Copy(o => Map(o, map));
             if (value is Array)
             {
                 Array a = (Array)((Array)value).Clone();

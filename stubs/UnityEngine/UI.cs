@@ -19,6 +19,17 @@ namespace UnityEngine.Events
         {
             foreach (UnityAction call in listeners.ToArray()) call();
         }
+
+        /// <summary>For Instantiate: the copy's listeners call the targets that map gives for the original's.</summary>
+        internal UnityEvent Copy(System.Func<object, object> map)
+        {
+            UnityEvent copy = new UnityEvent();
+            foreach (UnityAction call in listeners)
+            {
+                copy.listeners.Add(call.Target == null ? call : (UnityAction)System.Delegate.CreateDelegate(typeof(UnityAction), map(call.Target), call.Method));
+            }
+            return copy;
+        }
     }
 
     public class UnityEvent<T0>
