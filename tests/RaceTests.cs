@@ -33,12 +33,12 @@ public class RaceTests : GameTest
         Assert.True(game.playerCar.crown.gameObject.activeSelf);
         Assert.Equal(1, game.computerCars.Last().place);
 
-        Engine.RunSeconds(1.1f);
-        FeverButton.instance.AddFever(1f);
-        Assert.True(FeverButton.instance.feverText.activeSelf);
-        Engine.PointerDown(FeverButton.instance.gameObject);
+        GameObject pickup = new GameObject("FeverPickup");
+        pickup.tag = "FeverPickup";
+        Engine.SendMessage(game.playerCar.gameObject, "OnTriggerEnter", pickup.AddComponent<SphereCollider>());
         Assert.True(game.playerCar.fever);
         Assert.Equal(5.1f, game.playerData.score, 3);
+        Assert.Equal("FEVER!\n", game.rewardContainer.gameObject.GetComponentsInChildren<RewardLabelScript>().Last().label.text);
 
         game.AddJumpScore(1.6f);
         RamRival(game.computerCars[0]);
@@ -71,6 +71,7 @@ public class RaceTests : GameTest
     [Fact]
     public void WinningSavesTheResultAndTheHoleMovesOnToTheNextLevel()
     {
+        Engine.mousePosition = new Vector3(540, 960, 0);
         StartRaceInFront();
         game.AddJumpScore(1.6f);
 
@@ -90,6 +91,7 @@ public class RaceTests : GameTest
         Assert.Equal(GameManager.GameState.falling, game.state);
         Assert.Equal(RoadType.fi1, game.road.roadList[game.road.goalIndex - 1].roadType);
         Assert.True(game.playerCar.transform.position.y > game.road.firstTile.transform.position.y + 3);
+        Assert.False(game.didSteer);
     }
 
     [Fact]
@@ -129,7 +131,7 @@ public class RaceTests : GameTest
         Assert.Equal(GameManager.GameState.touchToStart, game.state);
         Assert.Equal(1, PlayerPrefs.GetInt("respawnCount"));
         Assert.Equal(game.road.roadList[15].transform.position, game.playerCar.transform.position);
-        Assert.Contains(FB.events, e => e.name == "watched_rewarded_video");
+        Assert.Single(FB.events, e => e.name == "watched_rewarded_video");
     }
 
     [Fact]

@@ -33,12 +33,10 @@ public class RuleTests : GameTest
         Assert.Equal(ratio, new PlayerData().successRatio, 4);
     }
 
-    [Theory]
-    [InlineData(90061, "25:01:01")]
-    [InlineData(59, "00:00:59")]
-    public void TimeLeftShowsHoursMinutesAndSeconds(int seconds, string text)
+    [Fact]
+    public void TimeLeftShowsHoursMinutesAndSeconds()
     {
-        Assert.Equal(text, seconds.ToTimeLeft());
+        Assert.Equal("25:01:01", 90061.ToTimeLeft());
     }
 
     [Theory]

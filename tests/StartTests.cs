@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 using YumiMediationSDK.Api;
 
@@ -24,8 +25,10 @@ public class StartTests : GameTest
     public void SecondStartContinuesFromTheSavedProgress()
     {
         PlayerPrefs.SetInt("level", 4);
-        PlayerPrefs.SetInt("noAds", 1);
         StartGame();
+        Engine.RunSeconds(0.2f);
+        UnityPurchasing.PayNextPurchase();
+        SettingsButton.instance.noAdsButton.onClick.Invoke();
         Engine.Reset();
         PlayerPrefs.SetString("last_login", "2024-05-05 12:00:00");
         StartGame();

@@ -108,7 +108,7 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        static bool payNext;
+        internal static bool payNext;
 
         /// <summary>For a test's own call only: the next purchase is paid.</summary>
         public static void PayNextPurchase() { payNext = true; }

@@ -141,6 +141,7 @@ namespace UnityEngine
             YumiMediationSDK.Api.YumiInterstitialAd.shown = 0;
             YumiMediationSDK.Api.YumiBannerView.last = null;
             Device.NotificationCenter.CancelAll();
+            Purchasing.UnityPurchasing.payNext = false;
         }
 
         /// <summary>Closes the app: OnApplicationQuit on every object, PlayerPrefs saved.</summary>
