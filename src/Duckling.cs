@@ -81,7 +81,7 @@ public class Duckling : MonoBehaviour
     }
 
     /// <summary>
-    /// At the finish the duckling follows its leader down into the goal hole.
+    /// At the goal hole the duckling leaves the chain and is hidden.
     /// </summary>
     public void Goal()
     {

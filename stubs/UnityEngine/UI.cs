@@ -26,7 +26,7 @@ namespace UnityEngine.Events
             UnityEvent copy = new UnityEvent();
             foreach (UnityAction call in listeners)
             {
-                copy.listeners.Add(call.Target == null ? call : (UnityAction)System.Delegate.CreateDelegate(typeof(UnityAction), map(call.Target), call.Method));
+                copy.listeners.Add((UnityAction)System.Delegate.CreateDelegate(typeof(UnityAction), map(call.Target), call.Method));
             }
             return copy;
         }
