@@ -87,19 +87,19 @@ public class AvatarManager : MonoBehaviour
 		}
 		set
 		{
-			PlayerPrefs.SetString("startDate", value.ToString("yyyyMMddHHmmss"));
+			PlayerPrefs.SetString("startDate", value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
 		}
 	}
 
 	void Start()
 	{
-		HideGrid ();
 		if (unlockedSkins == null)
 		{
 			// Other managers may call SetProgress or UnLockAvatar before Start, and those also
 			// build the list lazily, so this guards against building it twice.
 			Reset ();
 		}
+		HideGrid ();
 	}
 
 	/// <summary>
@@ -339,20 +339,20 @@ public class AvatarManager : MonoBehaviour
 		StopCoroutine ("CountDown");
 		RSLocalNotifications.ResetAppBadgeIcon ();
 
-		if (!unlockedSkins.Contains (avatardataList [1].skinID))
+		if (!unlockedSkins.Contains (avatardataList [1].skinID) && !unreadSkins.Contains (avatardataList [1].skinID))
 		{
 			// Example: with target 12*3600 the notification fires 43200 seconds after startDate.
 			DateTime fireTime = startDate.AddSeconds (avatardataList [1].target);
 			StartCoroutine ("CountDown", avatardataList [1]);
 			RSLocalNotifications.SetupNotification ("The Racer Duck is now available.", fireTime);
 		}
-		else if (!unlockedSkins.Contains (avatardataList [2].skinID))
+		else if (!unlockedSkins.Contains (avatardataList [2].skinID) && !unreadSkins.Contains (avatardataList [2].skinID))
 		{
 			DateTime fireTime = startDate.AddSeconds (avatardataList [2].target);
 			RSLocalNotifications.SetupNotification ("The Pirate Duck is now available.", fireTime);
 			StartCoroutine ("CountDown", avatardataList [2]);
 		}
-		else if (!unlockedSkins.Contains (avatardataList [3].skinID))
+		else if (!unlockedSkins.Contains (avatardataList [3].skinID) && !unreadSkins.Contains (avatardataList [3].skinID))
 		{
 			DateTime fireTime = startDate.AddSeconds (avatardataList [3].target);
 			RSLocalNotifications.SetupNotification ("The Viking Duck is now available.", fireTime);

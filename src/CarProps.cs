@@ -25,7 +25,8 @@ public class CarProps
             thrustValue = thrustValue,
             planAhead = planAhead,
             drag = drag,
-            thrust = thrust
+            thrust = thrust,
+            perfectMinimumRadius = perfectMinimumRadius
         };
         return clone;
     }

@@ -105,8 +105,8 @@ public class ColorManager : MonoBehaviour
         universeType = UniverseType.beach;
         currentUniverse = universeThemes[0];
         currentColorTheme = levelColors[0];
-        floorMat.color = currentColorTheme.sideColor;
-        sideMat.color = currentUniverse.floorColor;
+        floorMat.color = currentUniverse.floorColor;
+        sideMat.color = currentColorTheme.sideColor;
         RenderSettings.fogColor = currentUniverse.fogColor;
     }
 

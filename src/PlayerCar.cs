@@ -85,6 +85,7 @@ public class PlayerCar : MonoBehaviour
     public bool roadContact;
 
     CarProps currentCarProps;
+    CarProps preFeverProps;
 
     bool falling;
     bool underneathWater;
@@ -245,7 +246,9 @@ public class PlayerCar : MonoBehaviour
         RoadTile respawnTile = GameManager.instance.road.roadList[respawnIndex];
         aimTile = respawnTile;
         framesSinceRoadContact = 0;
+        currentTile.carNum--;
         currentTile = aimTile;
+        currentTile.carNum++;
         lastTile = currentTile;
         transform.position = currentTile.transform.position;
         transform.rotation = currentTile.transform.rotation;
@@ -1243,13 +1246,14 @@ public class PlayerCar : MonoBehaviour
     void StopRisingFever ()
     {
         feverTileCount = 0;
-        // Ends a rising fever that never reached full fever, which resets the props.
-        if (!fever && risingFever) {
-            EndFever ();
-        }
         if (risingFever) {
             Debug.Log ("rising fever stopped at tile:" + currentTile.indexNumber + " speed:" + speed + " sequence: " + currentTile.sequenceType);
             risingFever = false;
+            // Ends a rising fever that never reached full fever, or whose fever ran out while it
+            // rose, which resets the props.
+            if (!fever) {
+                EndFever ();
+            }
 
             anim.SetBool ("GrindLeft", false);
             anim.SetBool ("GrindRight", false);
@@ -1876,6 +1880,7 @@ public class PlayerCar : MonoBehaviour
         if (!fever) {
             fever = true;
                 feverFromIndex = currentTile.indexNumber;
+            preFeverProps = currentCarProps;
             Debug.Log ("Start fever with duration:" + totalTime);
         } else {
                 feverFromIndex = currentTile.indexNumber;
@@ -1885,10 +1890,10 @@ public class PlayerCar : MonoBehaviour
         float elapsedTime = 0;
         Debug.Log ("Fever, thrustValue from:" + carFeverProps.thrustValue + "to:" + currentCarProps.thrustValue);
         Debug.Log ("Fever, followRoad from:" + carFeverProps.followRoad + "to:" + currentCarProps.followRoad);
-        // Captured before the fever props replace currentCarProps, so the targets are the values
-        // from before fever.
-        float toThrustValue = currentCarProps.thrustValue;
-        float toFR = currentCarProps.followRoad + 0.03f;
+        // Kept from before the first fever props replaced currentCarProps, so an extended fever
+        // eases toward the same values.
+        float toThrustValue = preFeverProps.thrustValue;
+        float toFR = preFeverProps.followRoad + 0.03f;
         currentCarProps = carFeverProps.Clone();
         currentCarProps.thrust = currentCarProps.thrustValue + speedFactor * difficulty;
         float dv = 4.5f;
@@ -2118,7 +2123,7 @@ public class PlayerCar : MonoBehaviour
 
 
         // OLD PHYSICS
-        if (!isComputerCar && (currentTile.sequenceType == SequenceType.left270 || currentTile.sequenceType == SequenceType.right270 || currentTile.sequenceType == SequenceType.left180 || currentTile.sequenceType == SequenceType.right180 || currentTile.sequenceType == SequenceType.fever || currentTile.sequenceType == SequenceType.feverLeft || currentTile.sequenceType == SequenceType.feverLeft)) {
+        if (!isComputerCar && (currentTile.sequenceType == SequenceType.left270 || currentTile.sequenceType == SequenceType.right270 || currentTile.sequenceType == SequenceType.left180 || currentTile.sequenceType == SequenceType.right180 || currentTile.sequenceType == SequenceType.fever || currentTile.sequenceType == SequenceType.feverLeft || currentTile.sequenceType == SequenceType.feverRight)) {
             if (currentTile.turnAngle != 0) {
                 // Turn rate grows with speed, with a floor of 1.25 for the player so slow ducks
                 // still turn.

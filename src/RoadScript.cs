@@ -620,10 +620,8 @@ public class RoadScript : MonoBehaviour
                             }
                         }
 
-                        if (result == true)
+                        if (result == false)
                         {
-                            // This check can only set result to true when it is already true, so
-                            // it has no effect on the outcome.
                             if (Physics.CheckSphere(lastTile.endPoint.position + 1.2f * vecZ + 0.2f * lastTile.transform.right - 0.3f * Vector3.up, 0.12f, layerMask))
                             {
                                 result = true;
@@ -740,14 +738,12 @@ public class RoadScript : MonoBehaviour
                                     var unDoKeyCount = UnityEngine.Random.Range(4, 6 + detourCounter);
 
                                     // Past 8000 iterations the build gives up and ends the road
-                                    // here with the goal set to the current length, skipping
-                                    // decoration and ducklings.
+                                    // here with the goal set to the current length.
                                     if (failSafeCounter >= 8000)
                                     {
                                         Debug.Log("failSafeCounter: " + failSafeCounter);
                                         goalIndex = tileCounter;
-                                        MakeOptimalLane();
-                                        return;
+                                        break;
                                     }
 
                                     for (var k = 0; k < unDoKeyCount; k++)
@@ -1898,7 +1894,7 @@ public class RoadScript : MonoBehaviour
                 type1 = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l4 : RoadType.r4; // curve
             }
 
-            var turnAngle = (type1 == RoadType.l1) ? -45 : 45;
+            var turnAngle = (type1 == RoadType.l1 || type1 == RoadType.l4) ? -45 : 45;
 
             var rndValue = UnityEngine.Random.Range(1, 101);
             var tileEndAngle = lastTile.endAngle;

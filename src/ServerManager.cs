@@ -235,7 +235,7 @@ public class RSRandom
     {
         // Each step multiplies by 16807 and takes the remainder by 2147483647. From seed 1 the
         // next value is 16807, then 282475249.
-        return seed = (seed * 16807) % 2147483647;
+        return seed = (uint)((ulong)seed * 16807 % 2147483647);
     }
 
     public static int WeightedRandom(int min, int max, float gamma)

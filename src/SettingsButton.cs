@@ -248,13 +248,14 @@ public class SettingsButton : MonoBehaviour
     public void ToggleSettings()
     {
         // Each toggle stops any running animation, so quick taps reverse it from wherever it has
-        // reached.
+        // reached; opening also stops the buttons still shrinking from a close.
         isShowing = !isShowing;
 
         if (isShowing)
         {
             StopCoroutine("OpenSettings");
             StopCoroutine("CloseSettings");
+            StopCoroutine("HideButton");
             StartCoroutine("OpenSettings");
         }
         else

@@ -56,6 +56,10 @@ public class TipManager : MonoBehaviour {
         MouseManager.OnMouseButtonEvent += OnMouseButton;
     }
 
+    void OnDestroy() {
+        MouseManager.OnMouseButtonEvent -= OnMouseButton;
+    }
+
     /// <summary>
     /// Full tips close on press, except slowdown, which only Close ends. The mini slowdown tip
     /// closes on release, since it asks the player to let go. Hide can run from here and from
