@@ -343,8 +343,8 @@ public class AvatarManager : MonoBehaviour
 		{
 			// Example: with target 12*3600 the notification fires 43200 seconds after startDate.
 			DateTime fireTime = startDate.AddSeconds (avatardataList [1].target);
-			StartCoroutine ("CountDown", avatardataList [1]);
 			RSLocalNotifications.SetupNotification ("The Racer Duck is now available.", fireTime);
+			StartCoroutine ("CountDown", avatardataList [1]);
 		}
 		else if (!unlockedSkins.Contains (avatardataList [2].skinID) && !unreadSkins.Contains (avatardataList [2].skinID))
 		{

@@ -35,6 +35,12 @@ public class SettingsTests : GameTest
         Assert.Equal(new[] { ImpactFeedback.Medium }, TapticManager.impacts);
 
         settings.settingsButton.onClick.Invoke();
+        Engine.RunSeconds(0.2f);
+        settings.settingsButton.onClick.Invoke();
+        Engine.RunSeconds(1);
+        Assert.True(settings.soundButton.gameObject.activeSelf);
+
+        settings.settingsButton.onClick.Invoke();
         Engine.RunSeconds(1);
         Assert.False(settings.soundButton.gameObject.activeSelf);
     }

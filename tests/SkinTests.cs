@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Device;
 using UnityEngine;
@@ -42,11 +43,21 @@ public class SkinTests : GameTest
     {
         DateTime start = DateTime.Now.AddHours(-13);
         PlayerPrefs.SetString("startDate", start.ToString("yyyyMMddHHmmss"));
-        StartGame();
-        Engine.RunSeconds(1.5f);
-        Assert.Contains("12h", avatars.unreadSkins);
-        avatars.ShowGrid();
-        avatars.HidePopup();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            StartGame();
+            Engine.RunSeconds(1.5f);
+            Assert.Contains("12h", avatars.unreadSkins);
+            Assert.Equal("The Pirate Duck is now available.", NotificationCenter.scheduled.Single().message);
+            avatars.ShowGrid();
+            avatars.HidePopup();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.Equal("The Pirate Duck is now available.", NotificationCenter.scheduled.Single().message);
         Assert.InRange((NotificationCenter.scheduled.Single().fireTime - DateTime.Now).TotalHours, 23.9, 24);
@@ -70,6 +81,16 @@ public class SkinTests : GameTest
         Assert.Equal("UNLOCKED\nMovie Duck", AvatarPopup.instance.title.text);
         Assert.Empty(avatars.unreadSkins);
         Assert.Equal("normal,jump10,video5", PlayerPrefs.GetString("unlocked"));
+    }
+
+    [Fact]
+    public void AvatarManagerStartingFirstStillBuildsItsTable()
+    {
+        Scenes.Load("DuckGame");
+        Engine.SendMessage(avatars.gameObject, "Start");
+
+        Assert.Empty(Engine.errors);
+        Assert.Equal("duck", SkinsButton.instance.icon.sprite.name);
     }
 
     [Fact]
