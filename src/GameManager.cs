@@ -1856,7 +1856,7 @@ public class GameManager : MonoBehaviour
     {
         bossHits++;
 
-        progressDucks[duck.duckIndex].Hilight();
+        progressDucks[duck.duckIndex].Highlight();
 
         // Only the hit that exactly reaches maxBossHits counts as a crash for ranking. Extra hits
         // do not add more.
@@ -1914,7 +1914,7 @@ public class GameManager : MonoBehaviour
         {
 
 
-            progressDucks[duck.duckIndex].Hilight();
+            progressDucks[duck.duckIndex].Highlight();
 
 
 

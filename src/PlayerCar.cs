@@ -33,7 +33,7 @@ public class PlayerCar : MonoBehaviour
     public Transform modelParent;
     public Transform model;
     public Rigidbody rigidbody;
-    private float stearingWheel;
+    private float steeringWheel;
     private GameObject aimSphere;
 
     // fever glow
@@ -607,7 +607,7 @@ public class PlayerCar : MonoBehaviour
 
         if (state == DuckState.alive && !isComputerCar && currentTile != null)
         {
-            float jumpHeigthThreshold = 0.1f;
+            float jumpHeightThreshold = 0.1f;
             switch (jumpState)
             {
                 case JumpState.idle:
@@ -618,7 +618,7 @@ public class PlayerCar : MonoBehaviour
                     jumpPos = transform.position;
                     // The jump starts once no road is within 0.1 below the duck, meaning it has
                     // left the ramp.
-                    bool aboutToJump = Physics.Raycast(transform.position, Vector3.down, jumpHeigthThreshold, 1 << layerRoad);
+                    bool aboutToJump = Physics.Raycast(transform.position, Vector3.down, jumpHeightThreshold, 1 << layerRoad);
                     if (!aboutToJump)
                     {
                         Debug.Log("start jump");
@@ -659,7 +659,7 @@ public class PlayerCar : MonoBehaviour
                                 }
                                 // Rotation moves from the peak pose to the tile pose as the duck
                                 // descends; the factor 2 completes it halfway down.
-                                float xx = 1f - RSMath.ProgressInIntervall (hit.distance, jumpHeigthThreshold, lastJumpHeight);
+                                float xx = 1f - RSMath.ProgressInInterval (hit.distance, jumpHeightThreshold, lastJumpHeight);
                                 rigidbody.angularVelocity = Vector3.zero;
                                 Quaternion qTo = currentTile.transform.rotation;
                                 transform.rotation = Quaternion.Lerp(savedJumpQ, qTo, 2 * xx);
@@ -1140,8 +1140,8 @@ public class PlayerCar : MonoBehaviour
             if (roadContact && state == DuckState.alive) {
                 // The steering wheel sums turn input and loses 10% every physics step, which
                 // smooths steering.
-                stearingWheel -= 0.18f * turnThrust.y;
-                stearingWheel *= 0.9f;
+                steeringWheel -= 0.18f * turnThrust.y;
+                steeringWheel *= 0.9f;
 
                 if (currentTile.turnAngle != 0) {
                     // Signed offset from the tile's centre line; positive means outside the curve
@@ -1163,9 +1163,9 @@ public class PlayerCar : MonoBehaviour
 
                 if (!isComputerCar) {
                     if (GameManager.instance.newFeverMode) {
-                        SpeedFeber();
+                        SpeedFever();
                     } else {
-                        RampFeber();
+                        RampFever();
                     }
                 }
             }
@@ -2065,7 +2065,7 @@ public class PlayerCar : MonoBehaviour
     void OnDisable()
     {
         if (!isComputerCar)
-            Debug.Log("OnDisble called");
+            Debug.Log("OnDisable called");
     }
 
     public void BounceSound()
@@ -2127,7 +2127,7 @@ public class PlayerCar : MonoBehaviour
             if (currentTile.turnAngle != 0) {
                 // Turn rate grows with speed, with a floor of 1.25 for the player so slow ducks
                 // still turn.
-                newTurn = stearingWheel * Time.deltaTime * (thrustOn ? currentCarProps.turnCar1 + -0.5f : currentCarProps.turnCar0) * 20f * Mathf.Max (speed, (isComputerCar || autoPlay ? 0.35f : 1.25f));
+                newTurn = steeringWheel * Time.deltaTime * (thrustOn ? currentCarProps.turnCar1 + -0.5f : currentCarProps.turnCar0) * 20f * Mathf.Max (speed, (isComputerCar || autoPlay ? 0.35f : 1.25f));
                 Quaternion rot = Quaternion.Euler (new Vector3 (0, newTurn, 0));
                 rigidbody.MoveRotation (rigidbody.rotation * rot);
                 float fr = currentCarProps.followRoad;
@@ -2163,7 +2163,7 @@ public class PlayerCar : MonoBehaviour
                 }
                 rigidbody.velocity = speed * vel.normalized;
             } else {
-                newTurn = stearingWheel * Time.deltaTime * currentCarProps.turnCar0 * 20f * Mathf.Max (speed, (isComputerCar || autoPlay ? 0.35f : 1.25f));
+                newTurn = steeringWheel * Time.deltaTime * currentCarProps.turnCar0 * 20f * Mathf.Max (speed, (isComputerCar || autoPlay ? 0.35f : 1.25f));
                 Quaternion rot = Quaternion.Euler (new Vector3 (0, newTurn, 0));
                 rigidbody.MoveRotation (rigidbody.rotation * rot);
                 float fr = currentCarProps.followRoad;
@@ -2176,7 +2176,7 @@ public class PlayerCar : MonoBehaviour
                 rigidbody.velocity = vel;
             }
         } else {
-            newTurn = stearingWheel * Time.deltaTime * (thrustOn ? currentCarProps.turnCar1 : currentCarProps.turnCar0) * 20f * Mathf.Max (speed, (isComputerCar || autoPlay ? 0.35f : 1.25f));
+            newTurn = steeringWheel * Time.deltaTime * (thrustOn ? currentCarProps.turnCar1 : currentCarProps.turnCar0) * 20f * Mathf.Max (speed, (isComputerCar || autoPlay ? 0.35f : 1.25f));
             Quaternion rot = Quaternion.Euler (new Vector3 (0, newTurn, 0));
             rigidbody.MoveRotation (rigidbody.rotation * rot);
             float fr = currentCarProps.followRoad;
@@ -2351,7 +2351,7 @@ public class PlayerCar : MonoBehaviour
     /// Old fever mode: riding a fever section far enough off centre lights ramp tiles. The count
     /// needed is 15 on fever ramps, 20 in 180 turns and 25 in 270 turns, otherwise 50.
     /// </summary>
-    void RampFeber()
+    void RampFever()
     {
         if (currentTile.hasFever) {
             int tilesToFever = 50;
@@ -2375,11 +2375,11 @@ public class PlayerCar : MonoBehaviour
             if (Mathf.Abs (distanceFromCenter) > currentCarProps.perfectMinimumRadius || tileOffset < 0.1f) {
 
                 if (currentTile.feverRamp != null && roadContact) {
-                    int adddedTiles = currentTile.feverRamp.HighlightSection (tileProgress, risingFeverFromIndex < currentTile.indexNumber);
+                    int addedTiles = currentTile.feverRamp.HighlightSection (tileProgress, risingFeverFromIndex < currentTile.indexNumber);
                     // Tiles only count while this sequence has not already triggered fever; the
                     // start index of the sequence identifies it.
-                    if (feverSequenceIndex != currentTile.indexNumber - currentTile.sequenceIndex && adddedTiles>0) {
-                        feverTileCount+=adddedTiles;
+                    if (feverSequenceIndex != currentTile.indexNumber - currentTile.sequenceIndex && addedTiles>0) {
+                        feverTileCount+=addedTiles;
                         feverSourceIndex++;
                         AudioSource s = feverSources[feverSourceIndex % feverSources.Length];
                         // Picks the rising sound by share of progress; e.g. 5 clips, 6 of 15 tiles
@@ -2467,7 +2467,7 @@ public class PlayerCar : MonoBehaviour
     /// Fills the meter only while thrusting with a drift angle over 25°, fully at 90°, up to 0.02
     /// per step; otherwise it drains by 0.002.
     /// </summary>
-    private void DriftFeber ()
+    private void DriftFever ()
     {
         float driftFactor = 0;
         feverAdd = 0f;
@@ -2488,7 +2488,7 @@ public class PlayerCar : MonoBehaviour
     /// New fever mode: thrusting fills the meter by 0.0015 per speed unit less 0.001 each physics
     /// step; e.g. speed 2 adds 0.002. With no gain and no fever it drains by 0.001.
     /// </summary>
-    private void SpeedFeber ()
+    private void SpeedFever ()
     {
         
         feverAdd = 0f;

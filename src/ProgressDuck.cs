@@ -35,7 +35,7 @@ public class ProgressDuck : MonoBehaviour {
 		}
 	}
 
-	public void Hilight()
+	public void Highlight()
 	{
 		if (gameObject.activeInHierarchy)
 		{

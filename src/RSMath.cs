@@ -39,7 +39,7 @@ public static class RSMath
     /// <summary>
     /// Share of the way from from to to; e.g. 0.3 between 0.1 and 0.5 gives 0.5.
     /// </summary>
-    public static float ProgressInIntervall(float value, float from, float to)
+    public static float ProgressInInterval(float value, float from, float to)
     {
         return (value - from) / (to - from);
     }

@@ -1281,8 +1281,8 @@ public class RoadScript : MonoBehaviour
         // three radii along its forward axis, so they form clusters.
         if (prefab.crowdedness > 0 && UnityEngine.Random.value < prefab.crowdedness && this.decorationCrowds.ContainsKey(prefab.name))
         {
-            var existingsPos = this.decorationCrowds[prefab.name];
-            var otherIndex = existingsPos[UnityEngine.Random.Range(0, existingsPos.Count)];
+            var existingPositions = this.decorationCrowds[prefab.name];
+            var otherIndex = existingPositions[UnityEngine.Random.Range(0, existingPositions.Count)];
             var other = decorationList[otherIndex];
 
             pos = other.transform.position + other.transform.forward * prefab.radius * (2 + UnityEngine.Random.value);
@@ -1521,19 +1521,19 @@ public class RoadScript : MonoBehaviour
 
         if (tmp.fence != null)
         {
-            bool hassFence = false;
+            bool hasFence = false;
             // Fences cover tiles before fenceEndsAt, plus every tile of the goal sequence.
             if (tmp.indexNumber < this.roadComplexity.fenceEndsAt)
             {
-                hassFence = true;
+                hasFence = true;
             }
 
             if ((tmp.sequenceType == SequenceType.goalFinish) && (tmp.sequenceIndex >= 0))
             {
-                hassFence = true;
+                hasFence = true;
             }
 
-            tmp.hasFence = hassFence;
+            tmp.hasFence = hasFence;
         }
 
         // adjust floor position at goal

@@ -260,7 +260,7 @@ public class WWWFormWithChecksum
         urlParams = "";
     }
 
-    public void AddBindaryData(string fieldName, byte[] bytes, string fileName, string mimeType)
+    public void AddBinaryData(string fieldName, byte[] bytes, string fileName, string mimeType)
     {
         wwwForm.AddBinaryData(fieldName, bytes, fileName, mimeType);
     }
@@ -293,7 +293,7 @@ public class WWWFormWithChecksum
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("Content-Type", "application/json");
-        // Binary data added through AddBindaryData is not part of the checksum.
+        // Binary data added through AddBinaryData is not part of the checksum.
         dic.Add("RSchksum", MD5Tool.md5(urlParams + RSPostServer.secret));
         return dic;
     }

@@ -18,7 +18,7 @@ public class StarParticle : MonoBehaviour {
     /// <summary>
     /// Index/amount plus up to 0.1 jitter is a fraction of the perimeter, walked top edge left to
     /// right, right edge down, bottom right to left, left edge up. For a 200x100 rect,
-    /// leftPercentaga is 1/3 and rightPercentaga 1/6, so 0.4 lands 40% of the way down the right
+    /// leftPercentage is 1/3 and rightPercentage 1/6, so 0.4 lands 40% of the way down the right
     /// edge.
     /// </summary>
     public void Init(RectTransform rectTransform, int index, int amount, float scale) {
@@ -26,40 +26,40 @@ public class StarParticle : MonoBehaviour {
         pos = rectTransform.position;
         float percentage = 1f * index / amount;
         float totalSpace = (rectTransform.rect.height + rectTransform.rect.width) * 2;
-        float leftPercentaga = (rectTransform.rect.width * 1f) / totalSpace;
-        float rightPercentaga = (rectTransform.rect.height * 1f) / totalSpace;
+        float leftPercentage = (rectTransform.rect.width * 1f) / totalSpace;
+        float rightPercentage = (rectTransform.rect.height * 1f) / totalSpace;
         // The jitter can push the fraction past 1; GetPos does not clamp, so such stars start
         // beyond the end of the left edge.
         percentage += Random.value * 0.1f;
-        if (percentage <= leftPercentaga) {
+        if (percentage <= leftPercentage) {
             pos = GetPos(
                 rectTransform.position + Vector3.right * -0.5f * rectTransform.rect.width * scale + Vector3.up * 0.5f * rectTransform.rect.height * scale,
                 rectTransform.position + Vector3.right * 0.5f * rectTransform.rect.width * scale + Vector3.up * 0.5f * rectTransform.rect.height * scale,
                 0,
-                leftPercentaga,
+                leftPercentage,
                 percentage
             );
-        } else if (percentage <= leftPercentaga + rightPercentaga) {
+        } else if (percentage <= leftPercentage + rightPercentage) {
             pos = GetPos(
                 rectTransform.position + Vector3.right * 0.5f * rectTransform.rect.width * scale + Vector3.up * 0.5f * rectTransform.rect.height * scale,
                 rectTransform.position + Vector3.right * 0.5f * rectTransform.rect.width * scale + Vector3.up * -0.5f * rectTransform.rect.height * scale,
-                leftPercentaga,
-                leftPercentaga + rightPercentaga,
+                leftPercentage,
+                leftPercentage + rightPercentage,
                 percentage
             );
-        } else if (percentage <= leftPercentaga + rightPercentaga + leftPercentaga) {
+        } else if (percentage <= leftPercentage + rightPercentage + leftPercentage) {
             pos = GetPos(
                 rectTransform.position + Vector3.right * 0.5f * rectTransform.rect.width * scale + Vector3.up * -0.5f * rectTransform.rect.height * scale,
                 rectTransform.position + Vector3.right * -0.5f * rectTransform.rect.width * scale + Vector3.up * -0.5f * rectTransform.rect.height * scale,
-                leftPercentaga + rightPercentaga,
-                leftPercentaga + rightPercentaga + leftPercentaga,
+                leftPercentage + rightPercentage,
+                leftPercentage + rightPercentage + leftPercentage,
                 percentage
             );
         } else {
             pos = GetPos(
                 rectTransform.position + Vector3.right * -0.5f * rectTransform.rect.width * scale + Vector3.up * -0.5f * rectTransform.rect.height * scale,
                 rectTransform.position + Vector3.right * -0.5f * rectTransform.rect.width * scale + Vector3.up * 0.5f * rectTransform.rect.height * scale,
-                leftPercentaga + rightPercentaga + leftPercentaga,
+                leftPercentage + rightPercentage + leftPercentage,
                 1,
                 percentage
             );
