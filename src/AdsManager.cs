@@ -163,7 +163,7 @@ public class AdsManager : MonoBehaviour {
             interstitialAd.OnAdClosed -= HandleInterstitialAdClosed;
             interstitialAd.Destroy();
         }
-        Logger.Log("AdsManager.RequestInterstitial( " + interstitialPlacementId + ",zw001, " + gameVersionId + ")" );
+        Logger.Log("AdsManager.RequestInterstitial( " + interstitialPlacementId + "," + channelId + ", " + gameVersionId + ")" );
         interstitialAd = new YumiInterstitialAd(interstitialPlacementId, channelId, gameVersionId);
         interstitialAd.OnAdLoaded += HandleInterstitialAdLoaded;
         interstitialAd.OnAdFailedToLoad += HandleInterstitialAdFailedToLoad;

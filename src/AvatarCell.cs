@@ -47,7 +47,7 @@ public class AvatarCell : MonoBehaviour
         // stays empty.
         if (avatardata.target > 0 && avatardata.showProgress == true)
         {
-            avatarImage.fillAmount = 1.0f * avatardata.value / (1.0f * avatardata.target);
+            avatarImage.fillAmount = 1.0f * avatardata.value / avatardata.target;
         }
         else
         {
@@ -82,9 +82,8 @@ public class AvatarCell : MonoBehaviour
     /// </summary>
     public void UpdateTime(int elapsedTime)
     {
-        avatarImage.fillAmount = 1.0f * elapsedTime / (1.0f * avatardata.target);
-        int s = avatardata.target - elapsedTime;
-        avatarLabel.text = s.ToTimeLeft();
+        avatarImage.fillAmount = 1.0f * elapsedTime / avatardata.target;
+        avatarLabel.text = (avatardata.target - elapsedTime).ToTimeLeft();
     }
     
 }

@@ -44,7 +44,7 @@ public class AvatarPopup : MonoBehaviour
 		// The target check keeps the fill from dividing by zero.
 		if (avatardata.target > 0 && avatardata.showProgress)
 		{
-			avatarImage.fillAmount = 1f * avatardata.value / (1f*avatardata.target);
+			avatarImage.fillAmount = 1f * avatardata.value / avatardata.target;
 		}
 		else
 		{
@@ -63,9 +63,8 @@ public class AvatarPopup : MonoBehaviour
 	/// </summary>
 	public void UpdateTime(int elapsedTime)
 	{
-		avatarImage.fillAmount = 1f * elapsedTime / (1f * avatardata.target);
-		int timeLeft = avatardata.target - elapsedTime;
-		description.text = timeLeft.ToTimeLeft ();
+		avatarImage.fillAmount = 1f * elapsedTime / avatardata.target;
+		description.text = (avatardata.target - elapsedTime).ToTimeLeft ();
 	}
 
 	public void ShowUnlocked(Avatardata avatardata)

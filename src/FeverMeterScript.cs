@@ -85,8 +85,7 @@ public class FeverMeterScript : MonoBehaviour {
 		progressImage.fillAmount = progress * (spread / 360);
 
 		//Set alpha of the bg
-		Color c = Color.black;
-		bgImage.color = c;
+		bgImage.color = Color.black;
 
 		//Set alpha of the max image
 		Color c1 = Color.white;

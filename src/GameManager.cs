@@ -981,7 +981,7 @@ public class GameManager : MonoBehaviour
             default:
                 {
                     // Worked example: level 20 gives 3 + (int)ln(20) = 3 + 2 = 5 rivals.
-                    enemyNum = 3 + (int)((1.0f) * (float)Mathf.Log(playerData.level));
+                    enemyNum = 3 + (int)Mathf.Log(playerData.level);
                     enemyStartPositions = new List<int> { };
                     // New-world levels from 21 on get one extra rival, packed one apart with a gap
                     // after the fifth. For 6 rivals the positions are 3, 4, 5, 6, 7 and 14 (start
@@ -1025,7 +1025,7 @@ public class GameManager : MonoBehaviour
 
                     // Worked example: level 20 gives 40 + (int)(20 * 2.996) = 40 + 59 = 99 tiles
                     // requested.
-                    requestedRoadLength = 40 + (int)((20) * (float)Mathf.Log(playerData.level));
+                    requestedRoadLength = 40 + (int)(20 * Mathf.Log(playerData.level));
 
 
 
@@ -1972,7 +1972,7 @@ public class GameManager : MonoBehaviour
     {
         if (state == GameState.running)
         {
-            playerData.AddScore(1 * tScore);
+            playerData.AddScore(tScore);
             RewardLabelScript label = Instantiate(rewardLabelPrefab);
             label.Init(playerCar.transform, message + "\n+" + tScore, 0.5f);
             UpdateScore();

@@ -138,9 +138,9 @@ public class LocalDB
 
 	private void SyncAppConfigSucceeded(JSONNode json, WWW www,WWWFormWithChecksum form)
 	{
-		if((int)json["error"].AsInt==0)
+		if(json["error"].AsInt==0)
 		{
-			if((int)json["status"].AsInt == 1)
+			if(json["status"].AsInt == 1)
 			{
 				string last_sync = (string)json["last_sync"];
 

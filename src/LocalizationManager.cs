@@ -91,11 +91,11 @@ public class LocalizationManager : MonoBehaviour {
 
 	private void SyncLocalizationSucceeded(JSONNode json, WWW www, WWWFormWithChecksum form)
 	{
-		if((int)json["error"].AsInt==0)
+		if(json["error"].AsInt==0)
 		{
 			// Any nonzero status means the server sent changes; the version stamp is stored before
 			// the items are applied.
-			if((int)json["status"].AsInt != 0)
+			if(json["status"].AsInt != 0)
 			{
 				string last_sync = (string)json["last_sync"];
 

@@ -182,8 +182,7 @@ public class PlayerCar : MonoBehaviour
         if (GameManager.instance.newDriftMode) {
             speedFactor = 0.1f;
             currentCarProps.followRoad = carProps.followRoad;
-            float fR = 0.7f * (0.15f + 0.03f * difficulty);
-            currentCarProps.planAhead = fR;
+            currentCarProps.planAhead = 0.7f * (0.15f + 0.03f * difficulty);
             rigidbody.drag = currentCarProps.drag;
             // Level 1 in drift mode overrides the follow value set just above.
             if (level == 1)
@@ -1134,7 +1133,7 @@ public class PlayerCar : MonoBehaviour
             }
             // Maps tile index to percent, with goalIndex - 1 as 100; e.g. goalIndex 101 gives 1
             // per tile. Capped at 105 past the goal.
-            float normProgress = 100f/(1f*(GameManager.instance.road.goalIndex-1));
+            float normProgress = 100f/(GameManager.instance.road.goalIndex-1);
             roadProgress = Mathf.Min(105, (currentTile.indexNumber + tileProgress)*normProgress);
 
             if (roadContact && state == DuckState.alive) {
@@ -2384,11 +2383,10 @@ public class PlayerCar : MonoBehaviour
                         AudioSource s = feverSources[feverSourceIndex % feverSources.Length];
                         // Picks the rising sound by share of progress; e.g. 5 clips, 6 of 15 tiles
                         // gives clip 2.
-                        int newFeverIndex = Mathf.FloorToInt (1f*feverClips.Length * 1f*feverTileCount / (1f*tilesToFever));
+                        int newFeverIndex = Mathf.FloorToInt (1f*feverClips.Length * feverTileCount / tilesToFever);
                         if (newFeverIndex != lastFeverIndex) {
                             lastFeverIndex = newFeverIndex;
-                            AudioClip nextClip = feverClips [Mathf.Min (newFeverIndex, feverClips.Length - 1)];
-                            s.clip = nextClip;
+                            s.clip = feverClips [Mathf.Min (newFeverIndex, feverClips.Length - 1)];
                                s.Play ();
                         }
                     }

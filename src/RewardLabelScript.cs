@@ -61,7 +61,7 @@ public class RewardLabelScript : MonoBehaviour
 
             // The target point lies 140 units above the start, clamped the same way so the text
             // cannot drift off screen.
-            targetPos = new Vector2(1.0f * currentPos.x, currentPos.y + 140f);
+            targetPos = new Vector2(currentPos.x, currentPos.y + 140f);
             targetPos.x = Mathf.Max(r - 0.5f * sizeDelta.x, Mathf.Min(0.5f * sizeDelta.x - r, targetPos.x));
             targetPos.y = Mathf.Max(r - 0.5f * sizeDelta.y, Mathf.Min(0.5f * sizeDelta.y - r, targetPos.y));
 

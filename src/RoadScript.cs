@@ -598,7 +598,7 @@ public class RoadScript : MonoBehaviour
                     {
                         if (result == false)
                         {
-                            if (Physics.Raycast(lastTile.endPoint.position + 0.6f * vecZ + 0.1f * Vector3.up, -Vector3.up * 1f, 0.6f, layerMask))
+                            if (Physics.Raycast(lastTile.endPoint.position + 0.6f * vecZ + 0.1f * Vector3.up, -Vector3.up, 0.6f, layerMask))
                             {
                                 result = true;
                             }
@@ -606,7 +606,7 @@ public class RoadScript : MonoBehaviour
 
                         if (result == false)
                         {
-                            if (Physics.Raycast(lastTile.endPoint.position + 0.42f * vecZ + 0.1f * Vector3.up, -Vector3.up * 1f, 0.6f, layerMask))
+                            if (Physics.Raycast(lastTile.endPoint.position + 0.42f * vecZ + 0.1f * Vector3.up, -Vector3.up, 0.6f, layerMask))
                             {
                                 result = true;
                             }
@@ -1400,7 +1400,7 @@ public class RoadScript : MonoBehaviour
             return;
         }
 
-        var tmp = (GameObject)Instantiate(decorationPole) as GameObject;
+        var tmp = Instantiate(decorationPole) as GameObject;
         tmp.transform.position = pos;
         tmp.transform.parent = this.transform;
         this.decorationList.Add(tmp);
@@ -1414,7 +1414,7 @@ public class RoadScript : MonoBehaviour
     {
         // Prefabs are indexed by enum value, so they must have been loaded in Enum.GetNames order
         // in Awake.
-        GameObject tileGO = ((GameObject)Instantiate(prefabs[(int)tileType]));
+        GameObject tileGO = (GameObject)Instantiate(prefabs[(int)tileType]);
         RoadTile tmp = tileGO.GetComponent<RoadTile>();
         tmp.transform.position = tr.position;
         tmp.transform.rotation = tr.rotation;

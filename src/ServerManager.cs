@@ -228,7 +228,7 @@ public class RSRandom
 
     private static float NextDouble()
     {
-        return (float)Generate() / 2147483647.0f;
+        return Generate() / 2147483647.0f;
     }
 
     private static uint Generate()

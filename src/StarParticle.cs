@@ -26,8 +26,8 @@ public class StarParticle : MonoBehaviour {
         pos = rectTransform.position;
         float percentage = 1f * index / amount;
         float totalSpace = (rectTransform.rect.height + rectTransform.rect.width) * 2;
-        float leftPercentage = (rectTransform.rect.width * 1f) / totalSpace;
-        float rightPercentage = (rectTransform.rect.height * 1f) / totalSpace;
+        float leftPercentage = rectTransform.rect.width / totalSpace;
+        float rightPercentage = rectTransform.rect.height / totalSpace;
         // The jitter can push the fraction past 1; GetPos does not clamp, so such stars start
         // beyond the end of the left edge.
         percentage += Random.value * 0.1f;
