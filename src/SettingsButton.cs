@@ -209,8 +209,8 @@ public class SettingsButton : MonoBehaviour
 
     public void FadeSound(bool soundOn)
     {
-        // Index 2 is the snapshot with sound off; false mutes without changing the saved setting.
-        snapshots[soundOn ? (int)soundState : 2].TransitionTo(0f);
+        // False mutes with the sound-off snapshot without changing the saved setting.
+        snapshots[soundOn ? (int)soundState : (int)SoundState.off].TransitionTo(0f);
     }
 
     public void ToggleVibrate()
