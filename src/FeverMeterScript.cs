@@ -88,9 +88,9 @@ public class FeverMeterScript : MonoBehaviour {
 		bgImage.color = Color.black;
 
 		//Set alpha of the max image
-		Color c1 = Color.white;
-		c1.a = 0.5f;
-		maxImage.color = c1;
+		Color maxColor = Color.white;
+		maxColor.a = 0.5f;
+		maxImage.color = maxColor;
 
 		//Disable if progress is zero
 		if (progress == 0.0f)

@@ -549,7 +549,7 @@ public class GameManager : MonoBehaviour
         StopCoroutine("AnimateFogColor");
         StopCoroutine("ShowFailed");
 
-        int time1 = System.Environment.TickCount;
+        int buildStartTime = System.Environment.TickCount;
 
         lives = maxLives;
         raceReport = new LevelRaceReport(playerData.level);
@@ -1148,7 +1148,7 @@ public class GameManager : MonoBehaviour
         // Counts the builds of the current level. DidEnterHole resets it after a win.
         autoPlayTries++;
 
-        Debug.Log("Build time:" + (System.Environment.TickCount - time1) + "ms");
+        Debug.Log("Build time:" + (System.Environment.TickCount - buildStartTime) + "ms");
 
         // Players winning 80% or more get an extra-hard level about 15% of the time.
         if (playerData.successRatio >= 0.8f && Random.value < 0.15f)

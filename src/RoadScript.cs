@@ -1116,11 +1116,11 @@ public class RoadScript : MonoBehaviour
 
         // The tile before goalIndex is the finish tile, since goalIndex is set to the fi1 index
         // plus one.
-        var tile2 = roadList[this.goalIndex - 1];
-        if (tile2.roadType == RoadType.fi1)
+        var finishTile = roadList[this.goalIndex - 1];
+        if (finishTile.roadType == RoadType.fi1)
         {
-            this.AddPoleAtTile(tile2, poleTranslateX);
-            this.AddPoleAtTile(tile2, -poleTranslateX);
+            this.AddPoleAtTile(finishTile, poleTranslateX);
+            this.AddPoleAtTile(finishTile, -poleTranslateX);
         }
     }
 
@@ -1874,7 +1874,7 @@ public class RoadScript : MonoBehaviour
     public void AssignCurveAfterStraight()
     {
 
-        RoadType type1 = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l1 : RoadType.r1; // curve
+        RoadType curveType = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l1 : RoadType.r1; // curve
         var repeat = 2; // amount of curves
 
         var madeTile = false;
@@ -1886,15 +1886,15 @@ public class RoadScript : MonoBehaviour
             madeTile = true;
             failSafeCounter++;
 
-            type1 = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l1 : RoadType.r1; // curve
+            curveType = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l1 : RoadType.r1; // curve
 
             // how often is special curve
             if (UnityEngine.Random.value < 0.2f)
             {
-                type1 = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l4 : RoadType.r4; // curve
+                curveType = UnityEngine.Random.Range(1, 3) == 1 ? RoadType.l4 : RoadType.r4; // curve
             }
 
-            var turnAngle = (type1 == RoadType.l1 || type1 == RoadType.l4) ? -45 : 45;
+            var turnAngle = (curveType == RoadType.l1 || curveType == RoadType.l4) ? -45 : 45;
 
             var rndValue = UnityEngine.Random.Range(1, 101);
             var tileEndAngle = lastTile.endAngle;
@@ -1974,43 +1974,43 @@ public class RoadScript : MonoBehaviour
             {
                 if (tileEndAngle == 0)
                 {
-                    type1 = RoadType.r1;
+                    curveType = RoadType.r1;
                     repeat = 1;
                     turnAngle = 45;
                 }
                 if (tileEndAngle == -45)
                 {
-                    type1 = RoadType.r1;
+                    curveType = RoadType.r1;
                     repeat = 2;
                     turnAngle = 45;
                 }
                 if (tileEndAngle == -90)
                 {
-                    type1 = RoadType.r1;
+                    curveType = RoadType.r1;
                     repeat = 3;
                     turnAngle = 45;
                 }
                 if (tileEndAngle == -135)
                 {
-                    type1 = RoadType.r1;
+                    curveType = RoadType.r1;
                     repeat = 4;
                     turnAngle = 45;
                 }
                 if (tileEndAngle == 90)
                 {
-                    type1 = RoadType.l1;
+                    curveType = RoadType.l1;
                     repeat = 1;
                     turnAngle = -45;
                 }
                 if (tileEndAngle == 135)
                 {
-                    type1 = RoadType.l1;
+                    curveType = RoadType.l1;
                     repeat = 2;
                     turnAngle = -45;
                 }
                 if (tileEndAngle == 180)
                 {
-                    type1 = RoadType.l1;
+                    curveType = RoadType.l1;
                     repeat = 3;
                     turnAngle = -45;
                 }
@@ -2022,13 +2022,13 @@ public class RoadScript : MonoBehaviour
             {
                 if ((UnityEngine.Random.value < 0.66f) || (Mathf.Abs(tileEndAngle) >= 90))
                 {
-                    if (type1 == RoadType.l1)
+                    if (curveType == RoadType.l1)
                     {
-                        type1 = RoadType.l4;
+                        curveType = RoadType.l4;
                     }
-                    if (type1 == RoadType.r1)
+                    if (curveType == RoadType.r1)
                     {
-                        type1 = RoadType.r4;
+                        curveType = RoadType.r4;
                     }
                 }
 
@@ -2070,7 +2070,7 @@ public class RoadScript : MonoBehaviour
             }
         }
 
-        currentTileInfo.roadType = type1;
+        currentTileInfo.roadType = curveType;
         currentTileInfo.repeat = repeat;
         currentTileInfo.collisionCheck = true;
     }
