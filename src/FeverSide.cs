@@ -61,16 +61,12 @@ public class FeverSide : MonoBehaviour
 		
 				if(litSections.Contains(i))
 				{	
-					int elapsedPixels = ((t - i + offset + feverColors.Length) % 9);
-					float brightness = Mathf.Max(0, 1 - (elapsedPixels / tail));
 					Color c = feverColors[(i + colorOffset + feverColors.Length) % feverColors.Length];
 					m.SetColor("_Color", Color.black);
 					m.SetColor("_EmissionColor", c * 0.25f);
 				} 
 				else
 				{
-					int elapsedPixels = ((t - i + offset + feverColors.Length) % 9);
-					float brightness = Mathf.Max(0, 1 - (elapsedPixels / tail));
 					Color c = feverColors[(i + colorOffset + feverColors.Length - t) % feverColors.Length];
 					m.SetColor("_Color", Color.black);
 					m.SetColor("_EmissionColor", c);

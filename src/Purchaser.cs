@@ -52,9 +52,7 @@ public class IAPManager : IStoreListener
         IAPManager.notAvailable = true;
 
         foreach (IAPInfo iapItem in iapList) {
-			string payment = "";
-
-			payment = GooglePlay.Name;
+			string payment = GooglePlay.Name;
             Debug.Log("AddProduct " + iapItem.pack_name + " " + (iapItem.consumable ? "Consumable" : "NonConsumable") + " " + iapItem.product_id+" "+ payment);
 
             builder.AddProduct (iapItem.pack_name, iapItem.consumable ? ProductType.Consumable : ProductType.NonConsumable, new IDs() {

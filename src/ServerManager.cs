@@ -106,7 +106,6 @@ public class RSPostServer : MonoBehaviour
 
     IEnumerator PostCR()
     {
-        bool isEditor = Application.isEditor;
         Debug.Log("<color=#000055>RSPOSTServer->Post: " + url + (form != null ? form.GetDebugURL() : "") + "</color>\n\n");
         WWW www = null;
         if (form != null)
@@ -152,7 +151,6 @@ public class RSPostServer : MonoBehaviour
     {
         if (!string.IsNullOrEmpty(www.error))
         {
-            bool isEditor = Application.isEditor;
             Debug.Log("<color=#550000>RSPOSTServer->Result from " + www.url + "</color>: " + www.error.Trim() + "\n\n");
             if (FailAction != null)
             {
